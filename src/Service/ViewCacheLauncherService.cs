@@ -54,9 +54,9 @@ namespace UBIK.VCL.Service
         {
             try
             {
-                // Index suffixes are two digits: index 3 reads "Path03". A missing key returns
-                // null here, not the default; only an exception returns the default.
-                return ConfigurationManager.AppSettings[id + (index.HasValue ? index.Value.ToString("00") : "")];
+                // Index suffixes are two digits: index 3 reads "Path03". A missing key, like an
+                // exception, returns the default.
+                return ConfigurationManager.AppSettings[id + (index.HasValue ? index.Value.ToString("00") : "")] ?? defaultvalue;
             }
             catch
             {
