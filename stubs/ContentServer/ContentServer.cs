@@ -103,6 +103,7 @@ namespace ContentServerStandIn
             }
 
             if (answer == null) { status = 404; answer = "Not found"; }
+            Console.WriteLine("{0} {1} -> {2} {3}", ctx.Request.HttpMethod, ctx.Request.Url.AbsolutePath, status, answer);
             var body = Encoding.UTF8.GetBytes(answer);
             ctx.Response.StatusCode = status;
             ctx.Response.ContentType = answer.StartsWith("{") ? "application/json" : "text/plain";
