@@ -48,11 +48,6 @@ namespace ContentServerStandIn
             }) { IsBackground = true }.Start();
         }
 
-        public void Stop()
-        {
-            m_Listener.Close();
-        }
-
         /// <summary>Sets the view state of App/Context, as the server's own rebuilds would.</summary>
         public void SetViewState(string app, string context, bool online, DateTime? lastUpdateTriggered)
         {
@@ -111,32 +106,28 @@ namespace ContentServerStandIn
             ctx.Response.Close();
         }
 
-        // method/App/Context/... as laid out by VCLConfig's StatusURI, TriggerURI and ContentURI.
+        // Segments of each call after the service (method/App/Context/...), as laid out by VCLConfig's StatusURI, TriggerURI and ContentURI.
+        static readonly Dictionary<string, int> CallLengths = new Dictionary<string, int>
+        {
+            { "GetViewStateInformationV480", 5 }, { "TriggerViewStateUpdate", 4 }, { "GetContent", 6 },
+        };
+
         string ServeContent(List<string> call)
         {
             string method = call[0], app = call[1], context = call[2];
-            var state = GetViewState(app, context);
-            switch (method)
-            {
-                case "GetViewStateInformationV480":
-                    if (call.Count != 5) return null;
-                    break;
-                case "TriggerViewStateUpdate":
-                    if (call.Count != 4) return null;
-                    state.LastUpdateTriggered = DateTime.Now;
-                    state.Online = true;
-                    break;
-                case "GetContent":
-                    if (call.Count != 6) return null;
-                    break;
-                default:
-                    return null;
-            }
+            int length, count;
+            if (!CallLengths.TryGetValue(method, out length) || call.Count != length) return null;
             string key = method + "/" + app + "/" + context;
-            m_Requests[key] = Requests(method, app, context) + 1;
+            m_Requests.TryGetValue(key, out count);
+            m_Requests[key] = ++count;
 
+            var state = GetViewState(app, context);
             if (method == "TriggerViewStateUpdate")
-                return string.Format("Update of view cache {0}/{1} triggered at {2:s}; rebuilt {3} times, online", app, context, state.LastUpdateTriggered, m_Requests[key]);
+            {
+                state.LastUpdateTriggered = DateTime.Now;
+                state.Online = true;
+                return string.Format("Update of view cache {0}/{1} triggered at {2:s}; rebuilt {3} times, online", app, context, state.LastUpdateTriggered, count);
+            }
             if (method == "GetContent")
             {
                 var watch = Stopwatch.StartNew();

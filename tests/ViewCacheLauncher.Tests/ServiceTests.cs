@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
-using UBIK.VCL;
 using UBIK.VCL.Service;
 using Xunit;
 using static UBIK.VCL.Tests.StandIn;

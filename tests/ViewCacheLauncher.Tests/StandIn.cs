@@ -57,9 +57,9 @@ namespace UBIK.VCL.Tests
             return worker;
         }
 
-        public static void WaitFor(Func<bool> condition, int seconds = 25)
+        public static void WaitFor(Func<bool> condition)
         {
-            Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(seconds)), "timed out");
+            Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(25)), "timed out");
         }
     }
 }
