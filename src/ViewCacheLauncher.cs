@@ -47,7 +47,7 @@ namespace UBIK.VCL
 
         /// <summary>
         /// Same request flow as UrlAction, but the body is deserialised as ViewStateInformation;
-        /// null means no response or a non-success status.
+        /// null means no response, a non-success status or a body that is not a view state.
         /// </summary>
         public static ViewStateInformation UrlActionV480(string urlaction)
         {
@@ -64,6 +64,10 @@ namespace UBIK.VCL
                     {
                         return JsonConvert.DeserializeObject<ViewStateInformation>(response.Content.ReadAsStringAsync().Result);
                     }
+                }
+                catch (JsonException ex)
+                {
+                    Console.Out.WriteLine(ex.Message);
                 }
                 catch (AggregateException ex)
                 {

@@ -49,7 +49,7 @@ namespace UBIK.VCL
                         {
                             // Files over 0.5 KB (512 bytes) lose their older half: with 40 lines,
                             // the first 20 go and the last 20 are kept.
-                            if (new FileInfo(logFilePath).Length / 1024.0 > 0.5)
+                            if (File.Exists(logFilePath) && new FileInfo(logFilePath).Length / 1024.0 > 0.5)
                             {
                                 var logContent = File.ReadAllLines(logFilePath);
                                 File.Delete(logFilePath);
@@ -179,12 +179,16 @@ namespace UBIK.VCL
                                             if (string.IsNullOrEmpty(content)) WriteLog(string.Format("No Content received - Service did not respond."), cfg);
                                             else
                                             {
-                                                // Throws if the content is not JSON with an integer
-                                                // ProcessRuntime; nothing in this loop catches that,
-                                                // so it ends the worker thread.
-                                                int processRuntime = JObject.Parse(content).GetValue("ProcessRuntime").Value<int>();
-                                                WriteLog(string.Format(string.Format("Content sucessfully received. Process run time: {0} [ms]", processRuntime)), cfg);
+                                                // Content that is not JSON with an integer
+                                                // ProcessRuntime is logged, not thrown, so the loop goes on.
+                                                try
+                                                {
+                                                    int processRuntime = JObject.Parse(content).GetValue("ProcessRuntime").Value<int>();
+                                                    WriteLog(string.Format(string.Format("Content sucessfully received. Process run time: {0} [ms]", processRuntime)), cfg);
+                                                }
+                                                catch (Exception ex) { WriteLog(string.Format("Content received without a process run time: {0}", ex.Message), cfg); }
                                             }
+                                            timerZero[cfg.Index] = DateTime.Now;
                                         }
                                         break;
 

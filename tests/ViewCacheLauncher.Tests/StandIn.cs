@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using ContentServerStandIn;
 using UBIK.VCL;
@@ -16,6 +17,7 @@ namespace UBIK.VCL.Tests
     {
         public static readonly int Port = int.Parse(ConfigurationManager.AppSettings["Port"]);
         public static readonly int ClosedPort = FreePort();
+        public static readonly int PlainTextPort = StartPlainTextServer();
         public static readonly ContentServer Server = StartServer();
         static readonly string LogDir = Path.Combine(Path.GetTempPath(), "vcl-tests-" + Guid.NewGuid().ToString("N"));
 
@@ -25,6 +27,26 @@ namespace UBIK.VCL.Tests
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            return port;
+        }
+
+        /// <summary>A server that answers every call with plain text, as an error page would.</summary>
+        static int StartPlainTextServer()
+        {
+            int port = FreePort();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(string.Format("http://localhost:{0}/", port));
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    var ctx = listener.GetContext();
+                    var body = Encoding.UTF8.GetBytes("Service unavailable");
+                    ctx.Response.OutputStream.Write(body, 0, body.Length);
+                    ctx.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
             return port;
         }
 

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 using static UBIK.VCL.Tests.StandIn;
@@ -11,13 +13,15 @@ namespace UBIK.VCL.Tests
         [Fact]
         public void FirstPassTriggersTheUpdateLogsTheStatusAndResetsThePushService()
         {
-            var cfg = Cfg(0, "UPDATE");
+            var plain = Cfg(0, "PLAIN", PlainTextPort);
+            var cfg = Cfg(1, "UPDATE");
             cfg.PushPath = "Push";
             int resets = Server.PushResets;
-            var worker = Run(cfg);
+            var worker = Run(plain, cfg);
             try
             {
                 WaitFor(() => Server.PushResets > resets);
+                Assert.Contains("Status: ''", Log(plain));
                 Assert.Contains("Triggering ViewCache update returned 'Update of view cache UPDATE/CXT triggered", Log(cfg));
                 Assert.Contains("Status: 'Online: True", Log(cfg));
             }
@@ -25,16 +29,22 @@ namespace UBIK.VCL.Tests
         }
 
         [Fact]
-        public void GetContentLogsTheProcessRunTime()
+        public void GetContentLogsTheProcessRunTimeOncePerInterval()
         {
-            var cfg = Cfg(0, "CONTENT");
-            var down = Cfg(1, "CONTENTDOWN", ClosedPort);
-            cfg.Action = down.Action = VCLConfig.VCLAction.GetContent;
-            var worker = Run(cfg, down);
+            var plain = Cfg(0, "PLAIN", PlainTextPort);
+            var cfg = Cfg(1, "CONTENT");
+            var down = Cfg(2, "CONTENTDOWN", ClosedPort);
+            plain.Action = cfg.Action = down.Action = VCLConfig.VCLAction.GetContent;
+            var pass = Cfg(3, "PASS");
+            var worker = Run(plain, cfg, down, pass);
             try
             {
-                WaitFor(() => Log(down).Contains("No Content received - Service did not respond."));
+                // The second pass asks for the status of PASS again.
+                WaitFor(() => Server.Requests("GetViewStateInformationV480", "PASS", "CXT") > 1);
+                Assert.Contains("Content received without a process run time", Log(plain));
+                Assert.Contains("No Content received - Service did not respond.", Log(down));
                 Assert.Matches(new Regex(@"Content sucessfully received\. Process run time: \d+ \[ms\]"), Log(cfg));
+                Assert.Equal(1, Server.Requests("GetContent", "CONTENT", "CXT"));
             }
             finally { worker.StopServer(); }
         }
@@ -72,6 +82,16 @@ namespace UBIK.VCL.Tests
                 Assert.DoesNotContain("/L16//", Log(cfgs[17]));
             }
             finally { worker.StopServer(); }
+        }
+
+        [Fact]
+        public void ALogFileMissingWhenATrimIsDueIsWrittenAnew()
+        {
+            var cfg = Cfg(0, "MISSING");
+            var worker = new ViewCacheLauncherWorker(new List<VCLConfig> { cfg });
+            typeof(ViewCacheLauncherWorker).GetField("m_writeCounter", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(worker, 101);
+            typeof(ViewCacheLauncherWorker).GetMethod("WriteLog", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(worker, new object[] { "written", cfg });
+            Assert.Contains("written", Log(cfg));
         }
     }
 }
