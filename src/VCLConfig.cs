@@ -5,7 +5,7 @@ namespace UBIK.VCL
 {
     public class VCLConfig
     {
-        static readonly string m_MgcTkn = "MAGIC_TOKEN_PLACEHOLDER";
+        static readonly string m_MagicToken = "MAGIC_TOKEN_PLACEHOLDER";
 
         public enum VCLAction
         {
@@ -21,11 +21,11 @@ namespace UBIK.VCL
         /// An empty or null token is replaced by a fixed token. Path must be non-null, or Trim
         /// throws.
         /// </summary>
-        public string StatusURI(string token) { return string.Format("{0}://{1}:{2}/{3}/UBIKContent.svc/GetViewStateInformationV480/{4}/{5}/{6}/{7}", Protocol, Url, Port, Path.Trim('/'), App, Context, !string.IsNullOrEmpty(token) ? token : m_MgcTkn,VERSION); }
+        public string StatusURI(string token) { return string.Format("{0}://{1}:{2}/{3}/UBIKContent.svc/GetViewStateInformationV480/{4}/{5}/{6}/{7}", Protocol, Url, Port, Path.Trim('/'), App, Context, !string.IsNullOrEmpty(token) ? token : m_MagicToken,VERSION); }
         /// <summary>
         /// Same layout as StatusURI without the version segment, with the same token fallback.
         /// </summary>
-        public string TriggerURI(string token) { return string.Format("{0}://{1}:{2}/{3}/UBIKContent.svc/TriggerViewStateUpdate/{4}/{5}/{6}", Protocol, Url, Port, Path.Trim('/'), App, Context, !string.IsNullOrEmpty(token) ? token : m_MgcTkn); }
+        public string TriggerURI(string token) { return string.Format("{0}://{1}:{2}/{3}/UBIKContent.svc/TriggerViewStateUpdate/{4}/{5}/{6}", Protocol, Url, Port, Path.Trim('/'), App, Context, !string.IsNullOrEmpty(token) ? token : m_MagicToken); }
         public int TriggerInterval { get; set; }
         public int OfflineCheckInterval { get; set; }
         public string Inactive { get; set; }
@@ -42,7 +42,7 @@ namespace UBIK.VCL
         /// Each push setting falls back to the main server's value when left empty.
         /// </summary>
         public string PushProtocol { get { return (!string.IsNullOrEmpty(m_PushProtocol)) ? m_PushProtocol : Protocol; } set { m_PushProtocol = value; } }
-        public string PushUrl { get { return (!string.IsNullOrEmpty(m_PushMUrl)) ? m_PushMUrl : Url; } set {  m_PushMUrl = value;} }
+        public string PushUrl { get { return (!string.IsNullOrEmpty(m_PushUrl)) ? m_PushUrl : Url; } set {  m_PushUrl = value;} }
 
         public string PushPath { get; set; }
         /// <summary>
@@ -55,7 +55,7 @@ namespace UBIK.VCL
         string m_USAMUrl;
 
         int? m_USAMPort;
-        string m_PushMUrl;
+        string m_PushUrl;
         int? m_PushPort;
 
         public VCLConfig()

@@ -234,14 +234,14 @@ namespace UBIK.VCL
         private bool TryGetTimeSpan(string time, out TimeSpan timespan)
         {
             timespan = new TimeSpan();
-            var ddmm = time.Split(':');
-            int dd;
+            var hhmm = time.Split(':');
+            int hh;
             int mm;
-            if (ddmm.Length == 2 && int.TryParse(ddmm[0], out dd) && int.TryParse(ddmm[1], out mm))
+            if (hhmm.Length == 2 && int.TryParse(hhmm[0], out hh) && int.TryParse(hhmm[1], out mm))
             {
                 // Hours and minutes; out-of-range values such as "25:70" still build a TimeSpan
                 // that rolls over into later hours and days.
-                timespan = new TimeSpan(dd, mm, 0);
+                timespan = new TimeSpan(hh, mm, 0);
                 return true;
             }
 
