@@ -86,8 +86,6 @@ namespace UBIK.VCL
         /// </summary>
         public static string FetchUSAMToken(string usamUrl, string usamLogin, string usamPwd, string usamDevice)
         {
-            string usamToken = null;
-
             var webhandler = new WebRequestHandler();
             var cert = new X509Certificate2(FentalinCACertificate.Certificate);
             webhandler.ClientCertificates.Add(cert);
@@ -103,7 +101,7 @@ namespace UBIK.VCL
                 if (response.IsSuccessStatusCode)
                     return response.Content.ReadAsStringAsync().Result;
             }
-            return usamToken;
+            return null;
         }
 
         public static bool IsOnline(string statusText)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.IO;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using UBIK.Kernel;
 using UBIK.Service.DTO.V480;
@@ -53,7 +52,6 @@ namespace UBIK.VCL
                             {
                                 var logContent = File.ReadAllLines(logFilePath);
                                 File.Delete(logFilePath);
-                                var sb = new StringBuilder();
                                 // With two lines or fewer the deleted file is not rewritten, so
                                 // the next write starts a fresh file.
                                 if (logContent.Length > 2)
@@ -62,7 +60,7 @@ namespace UBIK.VCL
                             m_writeCounter = 0;
                         }
 
-                        using (StreamWriter sw = logFilePath != null ? new StreamWriter(logFilePath, true) : null)
+                        using (StreamWriter sw = new StreamWriter(logFilePath, true))
                         {
                             sw.WriteLine(DateTime.Now + ": " + text);
                         }
@@ -115,7 +113,7 @@ namespace UBIK.VCL
             {
                 WriteLog(Environment.NewLine, cfg);
                 WriteLog("=========================================================================", cfg);
-                WriteLog(String.Format("                Viewcache Laucher Service started"), cfg);
+                WriteLog("                Viewcache Laucher Service started", cfg);
                 WriteLog(String.Format("                {0}", cfg.StatusURI("_token_")), cfg);
                 WriteLog("=========================================================================", cfg);
                 WriteLog(Environment.NewLine, cfg);
@@ -145,7 +143,7 @@ namespace UBIK.VCL
                                         if (!triggerDue)
                                         {
                                             var viewCacheInfo = ViewCacheLauncher.UrlActionV480(cfg.StatusURI(temporaryToken));
-                                            if (viewCacheInfo == null) WriteLog(string.Format("No Status received - Service did not respond."), cfg);
+                                            if (viewCacheInfo == null) WriteLog("No Status received - Service did not respond.", cfg);
                                             else {
                                                 offlineCheckZero[cfg.Index] = DateTime.Now;
                                                 // An offline cache whose update was already
@@ -153,7 +151,7 @@ namespace UBIK.VCL
                                                 // not started twice.
                                                 if (CacheUpdateWasNotTriggered(viewCacheInfo))
                                                 {
-                                                    WriteLog(string.Format("ViewCache is offline. Update will be triggered."), cfg);
+                                                    WriteLog("ViewCache is offline. Update will be triggered.", cfg);
                                                     triggerDue = true;
                                                     // Restarting the trigger timer here, and again after
                                                     // triggering, keeps the next scheduled trigger a
@@ -176,7 +174,7 @@ namespace UBIK.VCL
                                         if (triggerDue)
                                         {
                                             string content = ViewCacheLauncher.UrlAction(cfg.ContentURI(temporaryToken));
-                                            if (string.IsNullOrEmpty(content)) WriteLog(string.Format("No Content received - Service did not respond."), cfg);
+                                            if (string.IsNullOrEmpty(content)) WriteLog("No Content received - Service did not respond.", cfg);
                                             else
                                             {
                                                 // Content that is not JSON with an integer
@@ -184,7 +182,7 @@ namespace UBIK.VCL
                                                 try
                                                 {
                                                     int processRuntime = JObject.Parse(content).GetValue("ProcessRuntime").Value<int>();
-                                                    WriteLog(string.Format(string.Format("Content sucessfully received. Process run time: {0} [ms]", processRuntime)), cfg);
+                                                    WriteLog(string.Format("Content sucessfully received. Process run time: {0} [ms]", processRuntime), cfg);
                                                 }
                                                 catch (Exception ex) { WriteLog(string.Format("Content received without a process run time: {0}", ex.Message), cfg); }
                                             }
@@ -193,13 +191,13 @@ namespace UBIK.VCL
                                         break;
 
                                     default:
-                                        WriteLog(string.Format("Config action is not supported"), cfg);
+                                        WriteLog("Config action is not supported", cfg);
                                         break;
                                 }
 
                             }
                             else
-                                WriteLog(string.Format("Could not get debug token."), cfg);
+                                WriteLog("Could not get debug token.", cfg);
                         }
                     }
                     // The 500 ms pause follows every config, and a 10 s pause follows each full
@@ -264,7 +262,7 @@ namespace UBIK.VCL
                 WriteLog(String.Format("Status: '{0}'", viewCacheInfo), cfg);
             }
             else
-                WriteLog(string.Format("No Trigger Status received - Service did not respond."), cfg);
+                WriteLog("No Trigger Status received - Service did not respond.", cfg);
         }
 
         private string GetTemporaryToken()
@@ -283,7 +281,7 @@ namespace UBIK.VCL
                     // Appends the service file only if the configured path does not already end
                     // with it, so either form of path works.
                     if (!pushUrl.EndsWith("UBIKPush.svc", StringComparison.InvariantCultureIgnoreCase))
-                        pushUrl += string.Format("/UBIKPush.svc");
+                        pushUrl += "/UBIKPush.svc";
 
                     var wrequest = new UbikWebRequest(pushUrl);
                     string contentType, result;

@@ -24,7 +24,7 @@ namespace UBIK.Kernel
 
         public void Get(ServiceMethodParameter method, out string contentType, out string result)
         {
-            var segments = new[] { method.Name }.Concat(method.Parameters ?? new string[0]).Select(Uri.EscapeDataString);
+            var segments = new[] { method.Name }.Concat(method.Parameters).Select(Uri.EscapeDataString);
             var request = WebRequest.Create(m_Url.TrimEnd('/') + "/" + string.Join("/", segments));
             using (var response = request.GetResponse())
             using (var reader = new StreamReader(response.GetResponseStream()))
