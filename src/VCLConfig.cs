@@ -51,10 +51,6 @@ namespace UBIK.VCL
         /// </summary>
         public int PushPort { get { return (m_PushPort.HasValue && m_PushPort.Value > 0) ? m_PushPort.Value : Port; } set { m_PushPort = value; } }
 
-        string m_USAMProtocol;
-        string m_USAMUrl;
-
-        int? m_USAMPort;
         string m_PushUrl;
         int? m_PushPort;
 

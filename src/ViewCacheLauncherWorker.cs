@@ -251,7 +251,7 @@ namespace UBIK.VCL
             return (viewCacheInfo != null && !viewCacheInfo.Online && !viewCacheInfo.LastUpdateTriggered.HasValue);
         }
 
-        private void TriggerUpdate(VCLConfig cfg, string token, System.IO.StreamWriter logWriter=null)
+        private void TriggerUpdate(VCLConfig cfg, string token)
         {
             string triggerStatus = ViewCacheLauncher.UrlAction(cfg.TriggerURI(token));
             if (triggerStatus != null)

@@ -39,7 +39,6 @@ namespace UBIK.VCL.Service
         int m_offlineCheckInterval = int.MaxValue; //this means the offlineCheck is deactivated as long the parameter is not set in app.config
         List<VCLConfig> m_vclcfgs = new List<VCLConfig>();
 
-        string m_logPath;
         ViewCacheLauncherWorker m_vclThreadWorker;
         private System.ComponentModel.IContainer components;
 
@@ -94,8 +93,8 @@ namespace UBIK.VCL.Service
                     App = GetSetting("App", "", index),
                     Action = (actionIsParsed) ? parsedAction : VCLConfig.VCLAction.ViewCacheUpdate,
                     Context = GetSetting("Context", "", index),
-                    TriggerInterval = GetIntSetting("TriggerInterval", 1800, index),
-                    OfflineCheckInterval = GetIntSetting("OfflineCheckInterval", int.MaxValue, index),
+                    TriggerInterval = GetIntSetting("TriggerInterval", m_triggerinterval, index),
+                    OfflineCheckInterval = GetIntSetting("OfflineCheckInterval", m_offlineCheckInterval, index),
                     Inactive = GetSetting("Inactive", "", index),
 
                     LogPath = GetSetting("LogPath", null, index),
